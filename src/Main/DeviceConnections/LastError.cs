@@ -1,0 +1,39 @@
+namespace DeviceConnections
+{
+    // The last error of a device call; DeviceConnection.GetStringFromLastError gives its text.
+    public enum LastError
+    {
+        eAlreadyExist,
+        eCanNotBeepDevice,
+        eCanNotCancelOperation,
+        eCanNotClearAdministrators,
+        eCanNotClearData,
+        eCanNotClearGLog,
+        eCanNotClearLCD,
+        eCanNotConnectDevice,
+        eCanNotDeleteOrClearUserData,
+        eCanNotDisconnectDevice,
+        eCanNotEnableDevice,
+        eCanNotGetAllUserInfoStr,
+        eCanNotGetDeviceInfo,
+        eCanNotGetDeviceStatus,
+        eCanNotGetEnrollDataStr,
+        eCanNotGetFirmwareVersion,
+        eCanNotGetGLogData,
+        eCanNotGetProductCode,
+        eCanNotGetUserInfoStr,
+        eCanNotPlaySound,
+        eCanNotPutDeviceInIdentifyMode,
+        eCanNotRead,
+        eCanNotRestartDevice,
+        eCanNotSearchBitRateSerie,
+        eCanNotSetAccessPeriodOfTime,
+        eCanNotSetDeviceTime,
+        eCanNotSetEnrollData,
+        eCanNotSetUserInfoStr,
+        eCanNotSetUserTZ,
+        eCanNotStartEnrollMode,
+        eCanNotUnlockDoor,
+        eCanNotWriteToLCD
+    }
+}
