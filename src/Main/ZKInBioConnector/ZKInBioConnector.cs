@@ -946,7 +946,7 @@ namespace ZKInBioConnector
                                 privilege = Convert.ToInt32(dadosQuebrados[6]);
                                 Passw = dadosQuebrados[2];
                                 enabled = true;
-                                cardNumber = dadosQuebrados[0];
+                                cardNumber = dadosQuebrados[0].Trim();
                                 //UID	CardNo	Pin	FingerID	Valid	Template
                                 if (!_isC3)
                                 {
@@ -970,7 +970,7 @@ namespace ZKInBioConnector
 
                                             if (dadosQuebradosFingers.Length > 7 && !dadosQuebradosFingers[0].Contains("Size"))
                                             {
-                                                fingerPrints.Rows.Add(new object[] { Convert.ToInt32(dadosQuebradosFingers[3]), dadosQuebradosFingers[5], dadosQuebradosFingers[0], new byte[] { } });
+                                                fingerPrints.Rows.Add(new object[] { Convert.ToInt32(dadosQuebradosFingers[3]), dadosQuebradosFingers[5], dadosQuebradosFingers[0].Trim(), new byte[] { } });
                                             }
                                         }
                                     }
@@ -1106,7 +1106,7 @@ namespace ZKInBioConnector
                                             privilege = Convert.ToInt32(dadosQuebrados[6]);
                                             Passw = dadosQuebrados[2];
                                             enabled = true;
-                                            cardNumber = dadosQuebrados[0];
+                                            cardNumber = dadosQuebrados[0].Trim();
 
                                             // Verifica se o usuário utiliza duplicidade de cartões caso utilize e o pin atual seja maior que o número de duplicidade não entra no
                                             // fluxo
@@ -1147,7 +1147,7 @@ namespace ZKInBioConnector
 
                                                             if (dadosQuebradosFingers.Length > 7 && !dadosQuebradosFingers[0].Contains("Size"))
                                                             {
-                                                                fingerPrints.Rows.Add(new object[] { Convert.ToInt32(dadosQuebradosFingers[3]), dadosQuebradosFingers[5], dadosQuebradosFingers[0], new byte[] { } });
+                                                                fingerPrints.Rows.Add(new object[] { Convert.ToInt32(dadosQuebradosFingers[3]), dadosQuebradosFingers[5], dadosQuebradosFingers[0].Trim(), new byte[] { } });
                                                             }
                                                         }
                                                     }
@@ -1272,7 +1272,7 @@ namespace ZKInBioConnector
                                 privilege = Convert.ToInt32(dadosQuebrados[6]);
                                 Passw = dadosQuebrados[2];
                                 enabled = true;
-                                cardNumber = dadosQuebrados[0];
+                                cardNumber = dadosQuebrados[0].Trim();
 
                                 // Usuários que possuem dois cartões devem estarem na mesma zona, pois, o sistema cria dois usuários para cada funcionário dentro do dispositivo
                                 // com o objetivo de caso o funcionário bata o cartão de RFID na primeira mudança de dpto esta pessoa não tenha o cartão sobrescrito. Para 
@@ -1314,7 +1314,7 @@ namespace ZKInBioConnector
 
                                                 if (dadosQuebradosFingers.Length > 7 && !dadosQuebradosFingers[0].Contains("Size"))
                                                 {
-                                                    fingerPrints.Rows.Add(new object[] { Convert.ToInt32(dadosQuebradosFingers[3]), dadosQuebradosFingers[5], dadosQuebradosFingers[0], new byte[] { } });
+                                                    fingerPrints.Rows.Add(new object[] { Convert.ToInt32(dadosQuebradosFingers[3]), dadosQuebradosFingers[5], dadosQuebradosFingers[0].Trim(), new byte[] { } });
                                                 }
                                             }
                                         }
