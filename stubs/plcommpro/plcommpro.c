@@ -127,23 +127,39 @@ static char *read_file(const char *path)
     return text;
 }
 
-static void load(const device_t *d, const char *name, table_t *t)
+/* Adds an empty record to a table and returns it. */
+static record_t *append(table_t *t)
 {
-    char path[4096], *save = NULL;
-    path_of(d, name, path);
+    t->rows = realloc(t->rows, (t->n + 1) * sizeof(record_t));
+    t->rows[t->n] = (record_t){ 0 };
+    return &t->rows[t->n++];
+}
+
+/* Parses records separated by line breaks, each of Field=Value pairs separated by tabs; empty records are skipped.
+ * Returns -1 when a pair has no '='. */
+static int parse_records(const char *text, table_t *t)
+{
+    char *copy = strdup(text ? text : ""), *save_ptr = NULL;
+    int rc = 0;
     t->n = 0;
     t->rows = NULL;
-    char *text = read_file(path);
-    if (!text)
-        return;
-    for (char *line = strtok_r(text, "\r\n", &save); line; line = strtok_r(NULL, "\r\n", &save)) {
-        record_t r = { 0 };
-        parse_pairs(line, '\t', &r);
-        if (r.n == 0)
-            continue;
-        t->rows = realloc(t->rows, (t->n + 1) * sizeof(record_t));
-        t->rows[t->n++] = r;
+    for (char *line = strtok_r(copy, "\r\n", &save_ptr); line; line = strtok_r(NULL, "\r\n", &save_ptr)) {
+        record_t *r = append(t);
+        if (parse_pairs(line, '\t', r) < 0)
+            rc = -1;
+        if (r->n == 0)
+            t->n--;
     }
+    free(copy);
+    return rc;
+}
+
+static void load(const device_t *d, const char *name, table_t *t)
+{
+    char path[4096];
+    path_of(d, name, path);
+    char *text = read_file(path);
+    parse_records(text, t);
     free(text);
 }
 
@@ -214,19 +230,8 @@ int SetDeviceData(void *h, const char *tablename, const char *data, const char *
     if (!h)
         return -1;
     pthread_mutex_lock(&lock);
-    table_t t, given = { 0 };
-    char *copy = strdup(data ? data : ""), *save_ptr = NULL;
-    int rc = 0;
-    for (char *line = strtok_r(copy, "\r\n", &save_ptr); line; line = strtok_r(NULL, "\r\n", &save_ptr)) {
-        record_t r = { 0 };
-        if (parse_pairs(line, '\t', &r) < 0)
-            rc = -2;
-        if (r.n == 0)
-            continue;
-        given.rows = realloc(given.rows, (given.n + 1) * sizeof(record_t));
-        given.rows[given.n++] = r;
-    }
-    free(copy);
+    table_t t, given;
+    int rc = parse_records(data, &given) < 0 ? -2 : 0;
     if (rc == 0) {
         load(h, tablename, &t);
         for (int i = 0; i < given.n; i++) {
@@ -234,11 +239,8 @@ int SetDeviceData(void *h, const char *tablename, const char *data, const char *
             for (int j = 0; j < t.n && !r; j++)
                 if (same_key(tablename, &t.rows[j], &given.rows[i]))
                     r = &t.rows[j];
-            if (!r) {
-                t.rows = realloc(t.rows, (t.n + 1) * sizeof(record_t));
-                r = &t.rows[t.n++];
-                *r = (record_t){ 0 };
-            }
+            if (!r)
+                r = append(&t);
             for (int k = 0; k < given.rows[i].n; k++)
                 set(r, given.rows[i].key[k], given.rows[i].value[k]);
             if (strcmp(tablename, "templatev10") == 0) {
@@ -363,11 +365,8 @@ int SetDeviceParam(void *h, const char *itemvalues)
             for (int i = 0; i < t.n && !r; i++)
                 if (get(&t.rows[i], items.key[k]))
                     r = &t.rows[i];
-            if (!r) {
-                t.rows = realloc(t.rows, (t.n + 1) * sizeof(record_t));
-                r = &t.rows[t.n++];
-                *r = (record_t){ 0 };
-            }
+            if (!r)
+                r = append(&t);
             set(r, items.key[k], items.value[k]);
         }
         save(h, "params", &t);
