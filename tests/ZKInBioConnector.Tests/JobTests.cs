@@ -30,6 +30,8 @@ namespace ZKInBioConnector.Tests
             Assert.True(device.CheckConnection());
             Assert.True(device.Disconnect());
             Assert.False(device.Disconnect());
+            Assert.False(device.CheckConnection());
+            Assert.False(Driver.CheckConnect());
         }
 
         // The only test that waits: for the driver's own 10-second timer. A punch with PIN 0 raises nothing.

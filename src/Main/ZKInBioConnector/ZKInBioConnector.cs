@@ -306,7 +306,7 @@ namespace ZKInBioConnector
         // Check if connection is ok
         public override bool CheckConnection()
         {
-            bool result = true;
+            bool result = false;
             int ret = 0;
             int buffersize = 256;
             byte[] buffer = new byte[buffersize];
@@ -332,7 +332,7 @@ namespace ZKInBioConnector
         // Check if connection is ok
         public bool CheckConnect()
         {
-            bool result = true;
+            bool result = false;
             int ret = 0;
             int buffersize = 256;
             byte[] buffer = new byte[buffersize];
