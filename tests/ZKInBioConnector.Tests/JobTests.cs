@@ -283,6 +283,8 @@ namespace ZKInBioConnector.Tests
             Assert.True(device.InbioData(2, "holiday", "Holiday=20261225", "", "", out text));
 
             Assert.Equal(new[] { "Holiday=20270101\tHolidayType=2\tLoop=1" }, Read("holiday"));
+            device.Disconnect();
+            Assert.False(device.InbioData(0, "holiday", "Holiday", "", "", out text));
         }
 
         // An unsupported call and an unreachable controller.

@@ -2760,9 +2760,8 @@ namespace ZKInBioConnector
                     int buffersize = buffersizeMem * 1024 * 1024;
                     byte[] buffer = new byte[buffersize];
 
-                    GetDeviceData(h, ref buffer[0], buffersize, tableName, data, filter, options);
+                    result = GetDeviceData(h, ref buffer[0], buffersize, tableName, data, filter, options) >= 0;
                     strResult = Encoding.Default.GetString(buffer);
-                    result = true;
                 }
                 else if (type == 1)
                 {
