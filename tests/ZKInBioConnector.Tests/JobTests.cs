@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using DeviceConnections;
@@ -136,6 +137,11 @@ namespace ZKInBioConnector.Tests
             Assert.Equal(new[] { "CardNo=7001\tPin=7" }, Read("user"));
             Assert.Equal(new[] { "Pin=7\tAuthorizeTimezoneId=1\tAuthorizeDoorId=1" }, Read("userauthorize"));
             Assert.Equal(new[] { "Pin=7\tFingerID=0\tTemplate=R0hJ" }, Read("templatev10"));
+
+            // The controller is gone: each deletion fails after its retries.
+            Driver.Disconnect();
+            Directory.Delete(Folder, true);
+            Assert.False(Driver.DeleteEnrollData(7, 0));
         }
 
         [Fact]

@@ -729,7 +729,7 @@ namespace ZKInBioConnector
 
                 StartRealTimeReads();
 
-                if (count == 0)
+                if (result >= 0)
                     return true;
                 else
                     return false;
