@@ -153,12 +153,11 @@ namespace ZKInBioConnector
 
             try
             {
-                string passw = this.CommunicationPassword;
-                string str4 = "protocol=TCP,ipaddress=" + this.Ip + ",port=4370,timeout=5000,passwd=" + passw;
+                string parameters = "protocol=TCP,ipaddress=" + this.Ip + ",port=4370,timeout=5000,passwd=" + this.CommunicationPassword;
 
                 if (IntPtr.Zero == h)
                 {
-                    h = Connect(str4);
+                    h = Connect(parameters);
                 }
 
                 System.Threading.Thread.Sleep(100);
@@ -1547,8 +1546,8 @@ namespace ZKInBioConnector
 
                             int dwEnrollNumber = Convert.ToInt32(dadosQuebrados[1]);
                             int metodo = Convert.ToInt32(dadosQuebrados[2]);
-                            string IP = dadosQuebrados[3];
-                            int inbioDoorID = Convert.ToInt32(dadosQuebrados[4]);
+                            string doorName = dadosQuebrados[3];
+                            int readerNumber = Convert.ToInt32(dadosQuebrados[4]);
                             int inbioEventType = Convert.ToInt32(dadosQuebrados[5]);
 
                             int anoRedefinido = -1;
@@ -1558,25 +1557,25 @@ namespace ZKInBioConnector
                             int minutosRedefinida = -1;
                             int segundosRedefinida = -1;
                             
-                            int dwGpsPower = Convert.ToInt32(dadosQuebrados[6]);
+                            int timeSecond = Convert.ToInt32(dadosQuebrados[6]);
                             
                             // TRECHO QUE MONTA A DATA - INICIO
-                            segundosRedefinida = dwGpsPower % 60;
-                            dwGpsPower = dwGpsPower / 60;
+                            segundosRedefinida = timeSecond % 60;
+                            timeSecond = timeSecond / 60;
 
-                            minutosRedefinida = dwGpsPower % 60;
-                            dwGpsPower = dwGpsPower / 60;
+                            minutosRedefinida = timeSecond % 60;
+                            timeSecond = timeSecond / 60;
 
-                            horaRedefinida = dwGpsPower % 24;
-                            dwGpsPower = dwGpsPower / 24;
+                            horaRedefinida = timeSecond % 24;
+                            timeSecond = timeSecond / 24;
 
-                            diaRedefinido = (dwGpsPower % 31) + 1;
-                            dwGpsPower = dwGpsPower / 31;
+                            diaRedefinido = (timeSecond % 31) + 1;
+                            timeSecond = timeSecond / 31;
 
-                            mesRedefinido = (dwGpsPower % 12) + 1;
-                            dwGpsPower = dwGpsPower / 12;
+                            mesRedefinido = (timeSecond % 12) + 1;
+                            timeSecond = timeSecond / 12;
 
-                            anoRedefinido = (dwGpsPower) + 2000;
+                            anoRedefinido = timeSecond + 2000;
 
                             int workcode = -1;
 
@@ -1604,7 +1603,7 @@ namespace ZKInBioConnector
                                     }
                                 }
 
-                                logDataTable.Rows.Add(new object[] { dwEnrollNumber.ToString(), metodo, inbioEventType, workcode, dataUltimaBatidaBiometrico, IP, -1, inbioDoorID});
+                                logDataTable.Rows.Add(new object[] { dwEnrollNumber.ToString(), metodo, inbioEventType, workcode, dataUltimaBatidaBiometrico, doorName, -1, readerNumber});
                             }
                         }
                     }
@@ -2083,21 +2082,21 @@ namespace ZKInBioConnector
                 return true;
             }
 
-            string tmpCheck = "";
+            string campos = "";
             int count;
 
             try
             {
                 StopRealTimeReads();
 
-                tmpCheck = "Pin=" + dwEnrollNumber.ToString() + "\t" +
+                campos = "Pin=" + dwEnrollNumber.ToString() + "\t" +
                              "FingerID=" + dwBackupNumber.ToString() + "\t" +
                              "Valid=1\t" +
                              "Template=" + dwEnrollData.ToString();
 
                 count = 0;
 
-                while (SetDeviceData(h, "templatev10", tmpCheck, "") < 0 && count < 2)
+                while (SetDeviceData(h, "templatev10", campos, "") < 0 && count < 2)
                 {
                     System.Threading.Thread.Sleep(100);
                     count++;
@@ -2610,7 +2609,7 @@ namespace ZKInBioConnector
 
         public override bool setInbioMultiCard(string index, string doorId, string group1, string group2, string group3, string group4, string group5)
         {
-            string tmpCheck;
+            string campos;
             int ret;
 
             try
@@ -2642,14 +2641,14 @@ namespace ZKInBioConnector
                     group5 = "0";
                 }
 
-                tmpCheck = string.Format("Index={0}\tDoorId={1}\tGroup1={2}\tGroup2={3}\tGroup3={4}\tGroup4={5}\tGroup5={6}\t", index, doorId, group1, group2, group3, group4, group5);
+                campos = string.Format("Index={0}\tDoorId={1}\tGroup1={2}\tGroup2={3}\tGroup3={4}\tGroup4={5}\tGroup5={6}\t", index, doorId, group1, group2, group3, group4, group5);
 
                 if (h == IntPtr.Zero)
                 {
                     return false;
                 }
 
-                ret = SetDeviceData(h, "multimcard", tmpCheck, "");
+                ret = SetDeviceData(h, "multimcard", campos, "");
 
                 System.Threading.Thread.Sleep(100);
 
@@ -2677,17 +2676,17 @@ namespace ZKInBioConnector
 
         public override bool deleteInbioMultiCard(string index, string group)
         {
-            string tmpCheck;
+            string filtro;
             int ret;
             try
             {
                 StopRealTimeReads();
 
-                tmpCheck = string.Format("Index={0}", index);
+                filtro = string.Format("Index={0}", index);
 
                 if (group != "")
                 {
-                    tmpCheck = string.Format("Group1={0}", group);
+                    filtro = string.Format("Group1={0}", group);
                 }
 
                 if (h == IntPtr.Zero)
@@ -2695,7 +2694,7 @@ namespace ZKInBioConnector
                     return false;
                 }
 
-                ret = DeleteDeviceData(h, "multimcard", tmpCheck, "");
+                ret = DeleteDeviceData(h, "multimcard", filtro, "");
                 System.Threading.Thread.Sleep(100);
 
                 StartRealTimeReads();
