@@ -149,7 +149,6 @@ namespace ZKInBioConnector
         public override bool ConnectEthernet()
         {
             bool result = false;
-            int idwErrorCode = -1000000;
 
             try
             {
@@ -205,33 +204,17 @@ namespace ZKInBioConnector
         private void proccessRtLog()
         {
             int ret = 0;
-            int rows = 0;
             int buffersize = 256;
-            int correctRows = 0;
-            int cardNo = 0;
             int pin = 0;
             int verified = 0;
             string log;
             string[] rowLogs;
             string[] cols;
-            byte[] buffer = new byte[256];
+            byte[] buffer = new byte[buffersize];
 
             try
             {
                 string doorName;
-
-                ret = 0;
-                rows = 0;
-                buffersize = buffer.Length;
-                correctRows = 0;
-                cardNo = 0;
-                pin = 0;
-                verified = 0;
-                log = "";
-                rowLogs = null;
-                cols = null;
-                buffer = new byte[256];
-                buffersize = buffer.Length;
 
                 DateTime time = new DateTime();
 
@@ -267,7 +250,7 @@ namespace ZKInBioConnector
                                     {
                                         time = Convert.ToDateTime(cols[0]);
                                         pin = Convert.ToInt32(cols[1]);
-                                        doorName = cols[3].ToString();
+                                        doorName = cols[3];
                                         int readerNumber = Convert.ToInt32(cols[4]);
                                         int EventType = Convert.ToInt32(cols[5]);
                                         verified = Convert.ToInt32(cols[6]);
@@ -287,10 +270,8 @@ namespace ZKInBioConnector
                                 }
                             }
                         }
-
-                        rows++;
                     }
-                    catch (Exception error)
+                    catch (Exception)
                     {
                     }
                 }
@@ -321,7 +302,7 @@ namespace ZKInBioConnector
 
                 System.Threading.Thread.Sleep(100);
             }
-            catch (Exception exception)
+            catch (Exception)
             {
             }
 
@@ -722,7 +703,7 @@ namespace ZKInBioConnector
                         }
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
 
@@ -927,8 +908,6 @@ namespace ZKInBioConnector
 
                     //  -- inicio Busca dados da digital
                     DataTable fingerPrints = GenerateFingerTable();
-                    string strTemplateByte = string.Empty;
-                    int versionTemplate = -1;
 
                     string dados = Encoding.Default.GetString(buffer);
                     string[] rowsData = dados.Split('\r');
@@ -1118,8 +1097,6 @@ namespace ZKInBioConnector
                                             }
 
                                             DataTable fingerPrints = GenerateFingerTable();
-                                            string strTemplateByte = string.Empty;
-                                            int versionTemplate = -1;
 
                                             if (!_isC3)
                                             {
@@ -1286,8 +1263,6 @@ namespace ZKInBioConnector
                                 }
 
                                 DataTable fingerPrints = GenerateFingerTable();
-                                string strTemplateByte = string.Empty;
-                                int versionTemplate = -1;
 
                                 if (!_isC3)
                                 {
@@ -1485,8 +1460,6 @@ namespace ZKInBioConnector
             {
                 StopRealTimeReads();
 
-                int ret = -1;
-
                 DataTable logDataTable = GenerateGeneralLogTable();
 
                 int buffersize = 8;
@@ -1585,7 +1558,7 @@ namespace ZKInBioConnector
                             {
                                 dataUltimaBatidaBiometrico = new DateTime(anoRedefinido, mesRedefinido, diaRedefinido, horaRedefinida, minutosRedefinida, segundosRedefinida);
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
 
                             }
@@ -1674,7 +1647,7 @@ namespace ZKInBioConnector
                     }
 
                     string cardNumber = "";
-                    string template = dadosQuebrados[5].ToString();
+                    string template = dadosQuebrados[5];
                     string badgeNumber = "";
 
                     enrollDataTable.Rows.Add(new object[] { cardNumber, template, badgeNumber });
@@ -2089,10 +2062,10 @@ namespace ZKInBioConnector
             {
                 StopRealTimeReads();
 
-                campos = "Pin=" + dwEnrollNumber.ToString() + "\t" +
-                             "FingerID=" + dwBackupNumber.ToString() + "\t" +
+                campos = "Pin=" + dwEnrollNumber + "\t" +
+                             "FingerID=" + dwBackupNumber + "\t" +
                              "Valid=1\t" +
-                             "Template=" + dwEnrollData.ToString();
+                             "Template=" + dwEnrollData;
 
                 count = 0;
 
@@ -2192,7 +2165,6 @@ namespace ZKInBioConnector
         private bool ConnectEthernetWithoutRelease()
         {
             bool result = false;
-            int idwErrorCode = -1000000;
 
             try
             {
